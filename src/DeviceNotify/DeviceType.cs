@@ -1,0 +1,7 @@
+namespace LibUsbDotNet.DeviceNotify
+{
+    public enum DeviceType
+    {
+        DeviceInterface
+    }
+}

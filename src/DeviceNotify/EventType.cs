@@ -1,0 +1,8 @@
+namespace LibUsbDotNet.DeviceNotify
+{
+    public enum EventType
+    {
+        DeviceArrival,
+        DeviceRemoveComplete
+    }
+}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Management;
 using LibUsbDotNet.DeviceNotify;
 using Microsoft.Win32;
@@ -94,6 +95,21 @@ namespace Tests
             DeviceNotifyEventArgs e = Assert.Single(m_events);
             Assert.Equal(EventType.DeviceArrival, e.EventType);
             Assert.Null(e.Device);
+        }
+
+        [Fact]
+        public void EnabledAgainAfterDisablingResumesTheEvents()
+        {
+            Listen();
+            m_notifier.Enabled = false;
+            Plug(@"USB\VID_1234&PID_0001\WHILEOFF");
+            Assert.Empty(m_events);
+
+            m_notifier.Enabled = true;
+            Plug(@"USB\VID_1234&PID_0002\AFTER");
+
+            Assert.True(m_notifier.Enabled);
+            Assert.Equal(new[] { "AFTER", "WHILEOFF" }, m_events.ConvertAll(e => e.Device.SerialNumber).OrderBy(serial => serial));
         }
     }
 }

@@ -108,16 +108,10 @@ namespace LibUsbDotNet.DeviceNotify
                     }
                     else
                     {
-                        // Stop and Dispose set the watcher to null, so once disabled, setting
-                        // Enabled to true again throws and the catch leaves mEnabled false.
-                        genericEventHandler -= genericEventHandler;
-
-                        if (genericWatcher != null)
-                        {
-                            genericWatcher.Stop();
-                            genericWatcher.Dispose();
-                            genericWatcher = null;
-                        }
+                        // The watcher is kept, so setting Enabled to true again subscribes and
+                        // starts it anew.
+                        genericWatcher.EventArrived -= genericEventHandler;
+                        genericWatcher.Stop();
                     }
                 }
                 catch (Exception)

@@ -154,7 +154,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly WqlObjectQuery m_query;
 
@@ -163,10 +163,22 @@ namespace System.Management
             m_query = query;
         }
 
-        public IEnumerable<ManagementObject> Get()
+        public ManagementObjectCollection Get()
         {
-            return ManagementStore.Find(m_query);
+            return new ManagementObjectCollection(ManagementStore.Find(m_query));
         }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>
+    /// The found instances; there is no enumerator of Windows' to release, so Dispose does nothing.
+    /// </summary>
+    public class ManagementObjectCollection : List<ManagementObject>, IDisposable
+    {
+        internal ManagementObjectCollection(IEnumerable<ManagementObject> instances) : base(instances) { }
+
+        public void Dispose() { }
     }
 
     public delegate void EventArrivedEventHandler(object sender, EventArrivedEventArgs e);

@@ -136,14 +136,16 @@ namespace LibUsbDotNet.DeviceNotify
             const string str = @"SELECT deviceId FROM Win32_PnPEntity WHERE ClassGuid=""{36fc9e60-c465-11cf-8056-444553540000}""";
 
             HashSet<string> DeviceList = new HashSet<string>();
-            var mos = new ManagementObjectSearcher(CIMv2, new WqlObjectQuery(str));
-
-            foreach (ManagementObject mo in mos.Get())
+            using (var mos = new ManagementObjectSearcher(CIMv2, new WqlObjectQuery(str)))
+            using (ManagementObjectCollection moc = mos.Get())
             {
-                // Throws if DeviceId is null; the caller catches it.
-                if (mo.Properties["DeviceId"].Value.ToString().StartsWith("USB"))
+                foreach (ManagementObject mo in moc)
                 {
-                    DeviceList.Add(mo.Properties["DeviceId"].Value.ToString());
+                    // Throws if DeviceId is null; the caller catches it.
+                    if (mo.Properties["DeviceId"].Value.ToString().StartsWith("USB"))
+                    {
+                        DeviceList.Add(mo.Properties["DeviceId"].Value.ToString());
+                    }
                 }
             }
             return DeviceList;
@@ -236,12 +238,14 @@ namespace LibUsbDotNet.DeviceNotify
             // Backslashes and quotes are escaped for the WQL string literal, so USB\VID_1234
             // becomes USB\\VID_1234.
             string str = String.Format(@"SELECT * FROM Win32_PnPSignedDriver WHERE DeviceId=""{0}""", deviceId.Replace(@"\", @"\\").Replace("\"", "\\\""));
-            var mos = new ManagementObjectSearcher (CIMv2, new WqlObjectQuery(str));
-
-            foreach (ManagementObject mo in mos.Get())
+            using (var mos = new ManagementObjectSearcher (CIMv2, new WqlObjectQuery(str)))
+            using (ManagementObjectCollection moc = mos.Get())
             {
-                // Only the first matching driver is used.
-                return mo.Properties["Location"].Value as string;
+                foreach (ManagementObject mo in moc)
+                {
+                    // Only the first matching driver is used.
+                    return mo.Properties["Location"].Value as string;
+                }
             }
             return null;
         }

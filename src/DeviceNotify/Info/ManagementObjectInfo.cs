@@ -32,9 +32,8 @@ namespace LibUsbDotNet.DeviceNotify.Info
         private static void ParseUsingBase(string name, string deviceId, string guid, ref ManagementObjectInfo moi)
         {
             moi.ClassGuid = new Guid(guid);
-            string devicePath = deviceId;
 
-            UsbSymbolicName symName = new UsbSymbolicName(devicePath);
+            UsbSymbolicName symName = new UsbSymbolicName(deviceId);
             moi.SymbolicName = symName;
             moi.IdVendor = symName.Vid;
             moi.IdProduct = symName.Pid;
@@ -42,7 +41,7 @@ namespace LibUsbDotNet.DeviceNotify.Info
             {
                 // The serial is the last backslash-separated segment of the instance ID, so
                 // USB\VID_1234&PID_5678\ABC123 gives ABC123.
-                string[] li = devicePath.Split('\\');
+                string[] li = deviceId.Split('\\');
                 moi.SerialNumber = li[li.Length - 1];
             }
             catch (Exception)

@@ -37,7 +37,7 @@ namespace LibUsbDotNet.DeviceNotify
         #region Methods
 
         /// <summary>
-        /// Not attached in the shown code; only GenericWatcher_EventArrived is subscribed.
+        /// Not attached; only GenericWatcher_EventArrived is subscribed.
         /// </summary>
         private void DeleteWatcher_EventArrived(object sender, EventArrivedEventArgs e)
         {
